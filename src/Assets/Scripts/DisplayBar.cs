@@ -314,8 +314,8 @@ public class DisplayBar : MonoBehaviour {
         board.chatWindow.SetActive(false);
         board.resignWindow.SetActive(false);
         // Move the yourturn and theirturn games back
-        yourTurnGames.position = new Vector3(0, 0, yourTurnGames.position.z);
-        theirTurnGames.position = new Vector3(0, -gameButtonHeight * yourTurnGames.childCount, theirTurnGames.position.z);
+        yourTurnGames.position = new Vector3(yourTurnGames.position.x, 0, yourTurnGames.position.z);
+        theirTurnGames.position = new Vector3(theirTurnGames.position.x, -gameButtonHeight * yourTurnGames.childCount, theirTurnGames.position.z);
         yield return StartCoroutine(camController.PanCamera(initialCamPos, camPanDuration, camPanSpeed));
         yield return StartCoroutine(GetGames(false));
         toggleCreateGameButton.gameObject.SetActive(true);
