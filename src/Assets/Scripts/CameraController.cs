@@ -27,7 +27,7 @@ public class CameraController : MonoBehaviour {
 	}
 
 	public IEnumerator ZoomIn(float duration, int row, int col, float speed) {
-		if (!ZoomedIn && !Zooming && PlayerPrefs.GetInt("zoom") == 1) {
+		if (!ZoomedIn && !Zooming && PlayerPrefs.GetInt("zoom", 1) == 1) {
 			ZoomedIn = true;
 			Zooming = true;
 
