@@ -14,19 +14,18 @@ namespace UnityEngine
         // A screen point is a world x, y; the ray runs along +z from the camera.
         public Ray ScreenPointToRay(Vector3 position)
         {
-            return new Ray(new Vector3(position.x, position.y, transform.position.z), new Vector3(0, 0, 1));
+            return new Ray(new Vector3(position.x, position.y, transform.position.z));
         }
     }
 
+    // Always along +z.
     public struct Ray
     {
         public Vector3 origin;
-        public Vector3 direction;
 
-        public Ray(Vector3 origin, Vector3 direction)
+        public Ray(Vector3 origin)
         {
             this.origin = origin;
-            this.direction = direction;
         }
     }
 
@@ -146,8 +145,7 @@ namespace UnityEngine
         Began,
         Moved,
         Stationary,
-        Ended,
-        Canceled
+        Ended
     }
 
     public struct Touch
@@ -172,8 +170,7 @@ namespace UnityEngine
 
     public enum ScreenOrientation
     {
-        Portrait,
-        LandscapeLeft
+        Portrait
     }
 
     public static class Screen
