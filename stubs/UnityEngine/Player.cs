@@ -20,7 +20,7 @@ namespace UnityEngine
                 string[] words = line.Split(' ');
                 try
                 {
-                    Execute(words[0], words.Skip(1).ToArray(), line);
+                    Execute(words[0], words.Skip(1).ToArray());
                 }
                 catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
                 {
@@ -29,7 +29,7 @@ namespace UnityEngine
             }
         }
 
-        private static void Execute(string command, string[] args, string line)
+        private static void Execute(string command, string[] args)
         {
             switch (command)
             {
@@ -50,7 +50,7 @@ namespace UnityEngine
                         Console.WriteLine("no active input field " + args[0]);
                         return;
                     }
-                    string text = string.Join(" ", line.Split(' ').Skip(2));
+                    string text = string.Join(" ", args.Skip(1));
                     Safely(() => field.text = text);
                     Safely(() => field.onEndEdit.Invoke(text));
                     break;
