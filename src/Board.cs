@@ -151,7 +151,7 @@ public class Board : MonoBehaviour
                             SpawnPiece(s.Row, s.Column, Game.GREY, -0.6f, true);
                             StartCoroutine(camController.ZoomIn(1.0f, s.Row, s.Column, 5.0f));
                         }
-                        else if ((!camController.Zooming && !moveLocked && CurrentGame.IsValidMove(greyMove.Row, greyMove.Column, s.Row, s.Column))
+                        else if (!firstMove && (!camController.Zooming && !moveLocked && CurrentGame.IsValidMove(greyMove.Row, greyMove.Column, s.Row, s.Column))
                             && (CurrentGame.IsEmptySpace(s.Row, s.Column) || CurrentGame.IsGreySpace(s.Row, s.Column)))
                         {
                             moveLocked = true;

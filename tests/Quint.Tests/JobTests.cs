@@ -31,11 +31,14 @@ public class JobTests
         string output = Play("click createAccountButton", "type registerUsername " + taken.Name, "type registerEmail newcomer@quint",
             "type registerPassword pw", "type registerConfirm px", "wait 0.1", "show registerGO", "click registerButton",
             "type registerUsername newcomer", "type registerEmail newcomer@quint.example.com", "type registerConfirm pw", "wait 0.1",
-            "show registerGO", "click registerButton", "wait 0.1", "show canvas");
+            "show registerGO", "type registerEmail newcomer@quint", "show registerButton", "type registerEmail newcomer@quint.example.com",
+            "type registerConfirm px", "show registerButton", "type registerConfirm pw", "type registerPassword", "show registerButton",
+            "type registerPassword pw", "click registerButton", "wait 0.1", "show canvas");
         InOrder(output, "usernameImage sprite=redX", "emailImage sprite=redX", "passwordImage sprite=greenCheckmark",
             "confirmImage sprite=redX", "registerButton disabled", "no active, interactable button registerButton",
             "usernameImage sprite=greenCheckmark", "emailImage sprite=greenCheckmark", "confirmImage sprite=greenCheckmark",
-            "registerButton\n", "accountCreatedTextGO text=\"Account created!\"");
+            "registerButton\n", "registerButton disabled", "registerButton disabled", "registerButton disabled",
+            "accountCreatedTextGO text=\"Account created!\"");
         Assert.DoesNotContain("registerGO", output.Substring(output.LastIndexOf("canvas")));
         Assert.Matches("^[0-9]+$", Post("check_username.php", ("username_post", "newcomer")));
     }
@@ -88,7 +91,8 @@ public class JobTests
     {
         var me = NewUser();
         var opp = NewUser();
-        string output = Play([.. LogIn(me.Name), "click toggleCreateGameButton", "type opponentField nobody", "wait 0.1",
+        string output = Play([.. LogIn(me.Name), "click toggleCreateGameButton", "type opponentField " + opp.Name,
+            "wait 0.1", "type opponentField nobody", "wait 0.1",
             "show createGameButton", "type opponentField " + me.Name, "wait 0.1", "show createGameButton",
             "type opponentField " + opp.Name, "wait 0.1", "click createGameButton", "wait 1", "show yourTurnGames"]);
         InOrder(output, "createGameButton disabled", "createGameButton disabled", "opponent text=\"" + opp.Name + "\"");
@@ -113,7 +117,7 @@ public class JobTests
         var opp = NewUser();
         int game = NewGame(me.Id, opp.Id);
         string output = Play([.. LogIn(me.Name), "tap -13.7 0", "wait 1.5", "show usernameText", "show mainCamera",
-            "tap -5 -3", "wait 1.2", "show mainCamera", "show board", "tap -5 0", "wait 0.6", "show sendModel",
+            "tap 0 0", "wait 0.1", "tap -5 -3", "wait 1.2", "show mainCamera", "show board", "tap -5 0", "wait 0.6", "show sendModel",
             "tap -3 -2", "wait 0.6", "show clearModel", "tap 7 -4", "wait 1", "show clearModel",
             "tap -5 -3", "wait 1.2", "tap -3 -2", "wait 0.6", "tap 7 -2", "wait 1.5",
             "click backButton", "wait 3", "show mainCamera", "show theirTurnGames"]);
@@ -150,6 +154,9 @@ public class JobTests
             "wait 0.5", "show resignWindow", "tap 7 1", "click yesResignButton", "wait 3"]);
         InOrder(output, "yesResignButton", "no active object resignWindow");
         Assert.StartsWith("R", Game(game));
+        // The other player's opening of the game reports them as the winner.
+        Play([.. LogIn(opp.Name), "tap -13.7 0", "wait 6"]);
+        Assert.Equal(("0;1;0", "1;0;0"), (Post("get_stats.php", ("id_post", me.Id)), Post("get_stats.php", ("id_post", opp.Id))));
     }
 
     [Fact]

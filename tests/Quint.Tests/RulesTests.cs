@@ -94,12 +94,16 @@ public class RulesTests
         Assert.Equal(game.ToString(), copy.ToString());
         Assert.Equal(2, copy.GetTurnCount());
 
+        // White resigns: Black wins, also when the state is read back.
+        game.MakeMove(4, 4, 5, 7);
         game.Resign();
+        Assert.Equal(Game.BLACK, game.GetWinningPlayer());
         Assert.StartsWith("R", game.ToString());
         copy = new Game();
         copy.UpdateBoard(game.ToString());
         Assert.True(copy.Resigned);
         Assert.True(copy.GameOver());
+        Assert.Equal(Game.BLACK, copy.GetWinningPlayer());
     }
 
     [Fact]

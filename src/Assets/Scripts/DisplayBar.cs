@@ -254,6 +254,8 @@ public class DisplayBar : MonoBehaviour {
         if (int.TryParse(www.text, out int id) && username != PlayerPrefs.GetString("username")) {
             createGameButton.interactable = true;
             opponentID = id;
+        } else {
+            createGameButton.interactable = false;
         }
     }
     public IEnumerator CreateGame(int blackplayerid, int whiteplayerid) {

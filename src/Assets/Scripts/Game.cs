@@ -121,7 +121,7 @@ public class Game
 	{
 		if (Resigned)
 		{
-			return GetOpponent(TurnPlayer);
+			return TurnPlayer;
 		}
 
 		if (BoardFilled() && CheckForWinner() == NONE)
@@ -372,6 +372,8 @@ public class Game
 	{
 		if (gamestate[0] == RESIGN)
 		{
+			// The one who resigned had the turn: Black while Black has one piece fewer than White.
+			TurnPlayer = gamestate.Split(BLACK).Length < gamestate.Split(WHITE).Length ? BLACK : WHITE;
 			Resign();
 		}
 		else

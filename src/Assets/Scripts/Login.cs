@@ -129,6 +129,7 @@ public class Login : MonoBehaviour
 	{
 		if (!IsValidEmail(email))
 		{
+			registerButton.interactable = false;
 			emailImage.sprite = redX;
 			validEmail = false;
 		}
@@ -145,6 +146,7 @@ public class Login : MonoBehaviour
 	{
 		if (password == System.String.Empty)
 		{
+			registerButton.interactable = false;
 			passwordImage.sprite = redX;
 			validPassword = false;
 		}
@@ -167,6 +169,7 @@ public class Login : MonoBehaviour
 		}
 		else
 		{
+			registerButton.interactable = false;
 			confirmImage.sprite = redX;
 			passwordMatch = false;
 		}
