@@ -441,8 +441,7 @@ public class Board : MonoBehaviour
 
     string GetUsername(int id)
     {
-        bool isTurnPlayer = id == PlayerPrefs.GetInt("id");
-        if (isTurnPlayer)
+        if (id == PlayerPrefs.GetInt("id"))
         {
             return PlayerPrefs.GetString("username");
         }
