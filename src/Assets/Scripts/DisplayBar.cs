@@ -159,13 +159,13 @@ public class DisplayBar : MonoBehaviour {
         form.AddField("playerid_post", PlayerPrefs.GetInt("id"));
         WWW www = new WWW(getGamesURL, form);
         yield return new WaitUntil(() => www.isDone);
-        foreach (string game in www.text.Split('\n')) {
+        foreach (string line in www.text.Split('\n')) {
             // Display each one
-            if (game != string.Empty) {
+            if (line != string.Empty) {
                 GameObject gameObj = Instantiate(gameDisplayPrefab);
                 gameObj.SetActive(false);
                 // Get the data associated with that game
-                string[] values = game.Split(';');
+                string[] values = line.Split(';');
                 int gameid; int.TryParse(values[0], out gameid);
                 int blackplayerid; int.TryParse(values[1], out blackplayerid);
                 int whiteplayerid; int.TryParse(values[2], out whiteplayerid);
