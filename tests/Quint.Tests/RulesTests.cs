@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The rules that the jobs rest on, through Game's public calls.
+// The rules that play rests on, through Game's public calls.
 public class RulesTests
 {
     // A game with the given pieces, from a state string as the server keeps it.

@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 using static Scene;
 
-// One run of the game a job, or a few related jobs, as a person plays them.
-public class JobTests
+// One run of the game, a part of it or a few related parts, as a person plays them.
+public class PlayTests
 {
     // Each part is seen, after the one before it.
     private static void InOrder(string output, params string[] parts)
@@ -44,7 +44,7 @@ public class JobTests
     }
 
     [Fact]
-    public void LogInSavesTheLoginAndPlaysTheIntoIntoTheMenu()
+    public void LogInSavesTheLoginAndPlaysTheIntroIntoTheMenu()
     {
         var user = NewUser();
         string output = Play("type loginUsername " + user.Name, "type loginPassword wrong", "click loginButton", "wait 0.1",
